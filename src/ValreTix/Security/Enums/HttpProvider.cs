@@ -1,0 +1,7 @@
+namespace ValreTix.Security.Enums
+{
+    public enum HttpProvider
+    {
+        Windows, SolmeRa
+    }
+}

@@ -1,0 +1,53 @@
+using ValreTix.Security.EventArguments;
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading;
+using Org.BouncyCastle.Crypto.Prng;
+using Org.BouncyCastle.Crypto.Tls;
+using ValreTix.Security.Enums;
+using ValreTix.Security.Delegates;
+
+namespace ValreTix.Security
+{
+	public class TlsServerBouncyCastle: TlsBouncyCastle, ITlsServerSecurity
+	{
+        public event OnConnectDelegate OnConnect;
+
+
+        public System.IO.Stream Connect(System.IO.Stream OuterStream)
+		{
+			TlsProtocolHandler ServerTlsHandler = new TlsProtocolHandler(OuterStream);
+			BouncyCastleTlsServer TlsServer = new BouncyCastleTlsServer(this);
+            ServerTlsHandler.Connect(TlsServer);
+			return ServerTlsHandler.Stream;
+		}
+
+        public void Listen(IPAddress Address, int Port)
+		{
+			TcpListener Listener = new TcpListener(Address, Port);
+			Thread ServerThread = new Thread(ServerMethod);
+			ServerThread.IsBackground = true;
+			ServerThread.Start(Listener);
+		}
+
+		private void ServerMethod(Object Param1)
+		{
+			TcpListener Listener = Param1 as TcpListener;
+			Listener.Start();
+			while (true)
+			{
+				Socket Socket = Listener.AcceptSocket();
+				System.IO.Stream Stream = Connect(new NetworkStream(Socket));
+                if (OnConnect != null)
+                {
+                    OnConnectArgs Parameters = new OnConnectArgs();
+                    Parameters.Socket = Socket;
+                    Parameters.Stream = Stream;
+                    OnConnect(Parameters);
+                }
+			}
+		}
+	}
+}

@@ -1,0 +1,93 @@
+using System;
+using System.Net;
+using System.IO;
+using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
+using System.Security.Authentication;
+using ValreTix.Security.EventArguments;
+using System.Threading;
+using ValreTix.Security.Delegates;
+using System.Net.Security;
+
+namespace ValreTix.Security
+{
+    public class TlsServerWindows : ITlsServerSecurity
+    {
+        #region Events
+        private OnConnectDelegate OnConnectEvent = null;
+        public event OnConnectDelegate OnConnect { add { AddOnConnectHandler(value); } remove { RemoveOnConnectHandler(value); } }
+
+        private void AddOnConnectHandler(OnConnectDelegate d)
+        {
+            OnConnectDelegate eh;
+            OnConnectDelegate xh;
+            do
+            {
+                eh = (OnConnectEvent);
+                xh = (OnConnectDelegate)Delegate.Combine(eh, d);
+            } while (Interlocked.CompareExchange(ref OnConnectEvent, xh, eh) != eh);
+        }
+
+        private void RemoveOnConnectHandler(OnConnectDelegate d)
+        {
+            OnConnectDelegate eh;
+            OnConnectDelegate xh;
+            do
+            {
+                eh = (OnConnectEvent);
+                xh = (OnConnectDelegate)Delegate.Remove(eh, d);
+            } while (Interlocked.CompareExchange(ref OnConnectEvent, xh, eh) != eh);
+        }
+
+        private void RaiseOnConnect(OnConnectArgs e)
+        {
+            OnConnectEvent?.Invoke(e);
+        }
+
+        #endregion
+
+        #region TlsServer
+        public TlsServerWindows() { }
+
+        public X509Certificate2 Certificate { get; set; }
+
+        public bool ClientAuthentication { get; set; } = false;
+
+        public RemoteCertificateValidationCallback CertificateValidationCallback { get; set; } = null;
+
+        public Stream Connect(Stream OuterStream)
+        {
+            SslStream SslStream = new SslStream(OuterStream, false, this.CertificateValidationCallback);
+            SslStream.AuthenticateAsServer(Certificate, this.ClientAuthentication, SslProtocols.Tls, this.CheckCRL);
+            return SslStream;
+        }
+
+        public void Listen(IPAddress Address, int Port)
+        {
+            TcpListener Listener = new TcpListener(Address, Port);
+            Thread Source = new Thread(OnListening);
+            Source.IsBackground = true;
+            Source.Start(Listener);
+        }
+
+        private void OnListening(object listener)
+        {
+            TcpListener Listener = listener as TcpListener;
+            Listener.Start();
+            while (true)
+            {
+                Socket Socket = Listener.AcceptSocket();
+                Stream Stream = Connect(new NetworkStream(Socket));
+                OnConnectArgs Args = new OnConnectArgs();
+                Args.Socket = Socket;
+                Args.Stream = Stream;
+                RaiseOnConnect(Args);
+            }
+        }
+
+        public bool CheckCRL { get; set; } = false;
+        public bool CheckHostName { get; set; } = false;
+        #endregion
+    }
+
+}
