@@ -34,7 +34,7 @@ class CertificateAuthentication : TlsAuthentication {
             ArrayList storeContents = new ArrayList();
             IX509Store store = X509StoreFactory.Create("Certificate/Collection", new X509CollectionStoreParameters(storeContents));
             IList chain = new ArrayList();
-            X509CertificateStructure[] structures = serverCertificate.GetCerts();
+            X509CertificateStructure[] structures = serverCertificate.GetCertificateList();
             for (int index = 0; index < structures.Length; index++)
             {
                 X509CertificateStructure structure = structures[index];
@@ -49,8 +49,8 @@ class CertificateAuthentication : TlsAuthentication {
 
             validator.Validate(path, parameters);
 
-            X509Certificate serverCert = new X509Certificate(serverCertificate.GetCerts()[0]);
-            IList commonNames = serverCert.SubjectDN.GetValues(X509Name.CN);
+            X509Certificate serverCert = new X509Certificate(serverCertificate.GetCertificateList()[0]);
+            IList commonNames = serverCert.SubjectDN.GetValueList(X509Name.CN);
             if (commonNames.Count == 0)
             {
                 throw new TlsFatalAlert(AlertDescription.unrecognized_name);

@@ -23,7 +23,7 @@ static class CertificateText
     public static string DescribeCertificateChain(Certificate cert)
     {
         StringBuilder sb = new StringBuilder();
-        var certs = cert.GetCerts();
+        var certs = cert.GetCertificateList();
         // Certificates are described in the same order they are sent in the TLS message.
         foreach (X509CertificateStructure chCert in certs)
         {

@@ -27,31 +27,31 @@ class ConfiguredTlsClient : DefaultTlsClient
     {
         // A new authentication object is created each time it is asked for, bound to the parent
         // and the current context.
-        return new CertificateAuthentication(_parent, context);
+        return new CertificateAuthentication(_parent, mContext);
     }
 
     internal TlsClientContext GetContext()
     {
-        return context;
+        return mContext;
 
     }
 
-    public override CipherSuite[] GetCipherSuites()
+    public override int[] GetCipherSuites()
     {
         Logger.Write("Offered Cipher Suites:");
-        // Every configured entry is cast to CipherSuite; an empty list yields an empty offer.
-        var cs = new CipherSuite[_parent.TlsCipherSuite.Count];
+        // Every configured entry is cast to its suite code; an empty list yields an empty offer.
+        var cs = new int[_parent.TlsCipherSuite.Count];
         for (int i = 0; i < _parent.TlsCipherSuite.Count; ++i)
         {
-            cs[i] = (CipherSuite)_parent.TlsCipherSuite[i];
-            Logger.Write(cs[i].ToString());
+            cs[i] = (int)_parent.TlsCipherSuite[i];
+            Logger.Write(_parent.TlsCipherSuite[i].ToString());
         }
         return cs;
     }
 
-    public override void NotifySelectedCipherSuite(CipherSuite selectedCipherSuite)
+    public override void NotifySelectedCipherSuite(int selectedCipherSuite)
     {       
-        Logger.Write("Selected Cipher Suite=" + selectedCipherSuite.ToString());
+        Logger.Write("Selected Cipher Suite=" + ((ValreTix.Security.Enums.TlsCipher)selectedCipherSuite).ToString());
         // The base call must still run so the default client records the suite that was chosen.
         base.NotifySelectedCipherSuite(selectedCipherSuite);
     }

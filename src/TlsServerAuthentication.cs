@@ -11,19 +11,29 @@ class TlsServerAuthentication : DefaultTlsServer, TlsAuthentication
         server = owner;
     }
 
-    public override TlsAuthentication GetAuthentication()
+    public TlsAuthentication GetAuthentication()
     {
         return this;
     }
 
-    public override CipherSuite SelectCipherSuite(CipherSuite[] CipherSuites)
+    public override int GetSelectedCipherSuite()
     {
-        return CipherSuites[0];
+        return mSelectedCipherSuite = mOfferedCipherSuites[0];
     }
 
-    public override CompressionMethod SelectCompressionMethod(CompressionMethod[] CompressionMethods)
+    public override byte GetSelectedCompressionMethod()
     {
-        return CompressionMethod.NULL;
+        return CompressionMethod.cls_null;
+    }
+
+    protected override TlsEncryptionCredentials GetRsaEncryptionCredentials()
+    {
+        return new DefaultTlsEncryptionCredentials(mContext, this.server.ClientCertificate, this.server.ClientPrivateKey);
+    }
+
+    protected override TlsSignerCredentials GetRsaSignerCredentials()
+    {
+        return (TlsSignerCredentials)GetClientCredentials(null);
     }
 
     public void NotifyServerCertificate(Certificate serverCertificate)
@@ -33,6 +43,6 @@ class TlsServerAuthentication : DefaultTlsServer, TlsAuthentication
 
     public TlsCredentials GetClientCredentials(CertificateRequest certificateRequest)
     {
-        return new DefaultTlsSignerCredentials(context, this.server.ClientCertificate, this.server.ClientPrivateKey);
+        return new DefaultTlsSignerCredentials(mContext, this.server.ClientCertificate, this.server.ClientPrivateKey);
     }
 }

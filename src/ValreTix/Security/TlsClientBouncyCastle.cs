@@ -33,8 +33,8 @@ namespace ValreTix.Security
 			int[] Ciphers = new int[TlsCipherSuite.Count];
 			for (int I = 0; I < TlsCipherSuite.Count; I++)
 				Ciphers[I] = (int)TlsCipherSuite[I];
-			BouncyCastleTlsClient TlsClient = new BouncyCastleTlsClient(this, Address);
-			TlsProtocolHandler TlsProtocolHandler = new TlsProtocolHandler(OuterStream);
+			ConfiguredTlsClient TlsClient = new ConfiguredTlsClient(this, Address);
+			TlsProtocolHandler TlsProtocolHandler = new TlsProtocolHandler(OuterStream, new Org.BouncyCastle.Security.SecureRandom(new CryptoApiRandomGenerator()));
 			TlsProtocolHandler.Connect(TlsClient);
 			return TlsProtocolHandler.Stream;
 		}

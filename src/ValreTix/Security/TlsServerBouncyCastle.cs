@@ -18,9 +18,9 @@ namespace ValreTix.Security
 
         public System.IO.Stream Connect(System.IO.Stream OuterStream)
 		{
-			TlsProtocolHandler ServerTlsHandler = new TlsProtocolHandler(OuterStream);
-			BouncyCastleTlsServer TlsServer = new BouncyCastleTlsServer(this);
-            ServerTlsHandler.Connect(TlsServer);
+			TlsServerProtocol ServerTlsHandler = new TlsServerProtocol(OuterStream, new Org.BouncyCastle.Security.SecureRandom(new CryptoApiRandomGenerator()));
+			TlsServerAuthentication TlsServer = new TlsServerAuthentication(this);
+            ServerTlsHandler.Accept(TlsServer);
 			return ServerTlsHandler.Stream;
 		}
 
