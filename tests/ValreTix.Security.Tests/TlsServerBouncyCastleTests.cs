@@ -30,7 +30,7 @@ public class TlsServerBouncyCastleTests
     }
 
     // Runs the server's handshake through Connect on one end of a loopback connection.
-    static Stream Handshake(TlsServerBouncyCastle server, TlsClientBouncyCastle client)
+    static void Handshake(TlsServerBouncyCastle server, TlsClientBouncyCastle client)
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -40,7 +40,6 @@ public class TlsServerBouncyCastleTests
             Stream stream = client.OpenStream("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
             stream.WriteByte(42);
             Assert.Equal(42, serverSide.Result.ReadByte());
-            return stream;
         }
         finally
         {

@@ -1,8 +1,4 @@
-using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Net;
-using System.Security.Cryptography.X509Certificates;
 using ValreTix.Security;
 using Xunit;
 using static TestSupport;
