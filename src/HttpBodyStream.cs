@@ -65,7 +65,7 @@ class HttpBodyStream : Stream {
         while (count > 0) {
             switch (state) {
             case BodyState.Headers:
-                Dictionary<string, string> headers = new Dictionary<string, string>();
+                Dictionary<string, string> headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
                 reader.ReadLine();
                 while (true)
                 {
@@ -139,6 +139,10 @@ class HttpBodyStream : Stream {
                 {
                     int length = Math.Min(count, remaining);
                     length = reader.Read(buffer, offset, length);
+                    if (length == 0)
+                    {
+                        throw new EndOfStreamException();
+                    }
                     offset += length;
                     count -= length;
                     remaining -= length;

@@ -24,6 +24,8 @@ public class HttpBodyStreamTests
     {
         Assert.Equal("hello, world", ReadBody(Sized, false));
         Assert.Equal("hello, chunked!!!", ReadBody(Chunked, false));
+        Assert.Equal("hello, world", ReadBody(Sized.ToLowerInvariant(), false));
+        Assert.Equal("hello, chunked!!!", ReadBody(Chunked.ToLowerInvariant(), false));
     }
 
     [Fact]
@@ -38,5 +40,6 @@ public class HttpBodyStreamTests
     {
         Assert.Equal("http header malformed", Assert.Throws<Exception>(() => ReadBody("HTTP/1.1 200 OK\r\nbroken\r\n\r\n", false)).Message);
         Assert.Equal("http length unclear", Assert.Throws<Exception>(() => ReadBody("HTTP/1.1 200 OK\r\nServer: x\r\n\r\nbody", false)).Message);
+        Assert.Throws<EndOfStreamException>(() => ReadBody("HTTP/1.1 200 OK\r\nContent-Length: 20\r\n\r\ncut short", false));
     }
 }
