@@ -83,6 +83,25 @@ static class TestSupport
         }
     }
 
+    // Runs a client's exchange behind a client that stays silent and one that sends no TLS; neither may hold it up.
+    public static T AfterStrayClients<T>(int port, Func<T> exchange)
+    {
+        TcpClient silent = null;
+        for (int attempt = 1; silent == null; attempt++)
+        {
+            try { silent = new TcpClient("127.0.0.1", port); }
+            catch (SocketException) when (attempt < 50) { System.Threading.Thread.Sleep(100); }
+        }
+        using (silent)
+        {
+            using (var noTls = new TcpClient("127.0.0.1", port))
+                noTls.GetStream().Write(Encoding.ASCII.GetBytes("GET / HTTP/1.0\r\n\r\n"));
+            var task = System.Threading.Tasks.Task.Run(exchange);
+            Assert.True(task.Wait(10000), "a stray client held up the next");
+            return task.Result;
+        }
+    }
+
     public static string SendLine(Stream stream, string line)
     {
         new StreamWriter(stream) { AutoFlush = true }.WriteLine(line);

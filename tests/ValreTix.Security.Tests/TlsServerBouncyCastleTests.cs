@@ -55,7 +55,7 @@ public class TlsServerBouncyCastleTests
         int port = FreePort();
         server.Listen(IPAddress.Loopback, port);
 
-        var lines = Logged(() => Assert.Equal("hello", SendLine(Open(Client(Pem(Ca)), port), "hello")));
+        var lines = Logged(() => Assert.Equal("hello", SendLine(AfterStrayClients(port, () => Open(Client(Pem(Ca)), port)), "hello")));
         Assert.Equal("TLS_RSA_WITH_3DES_EDE_CBC_SHA", lines[lines.IndexOf("Offered Cipher Suites:") + 1]);
         Assert.Contains("Selected Cipher Suite=TLS_RSA_WITH_3DES_EDE_CBC_SHA", lines);
         Assert.Contains("Subject: CN=localhost", lines[lines.IndexOf("Certificate Chain received:") + 1]);

@@ -39,14 +39,26 @@ namespace ValreTix.Security
 			while (true)
 			{
 				Socket Socket = Listener.AcceptSocket();
-				System.IO.Stream Stream = Connect(new NetworkStream(Socket));
-                if (OnConnect != null)
-                {
-                    OnConnectArgs Parameters = new OnConnectArgs();
-                    Parameters.Socket = Socket;
-                    Parameters.Stream = Stream;
-                    OnConnect(Parameters);
-                }
+				ThreadPool.QueueUserWorkItem(delegate
+				{
+					System.IO.Stream Stream;
+					try
+					{
+						Stream = Connect(new NetworkStream(Socket));
+					}
+					catch (System.IO.IOException)
+					{
+						Socket.Close();
+						return;
+					}
+					if (OnConnect != null)
+					{
+						OnConnectArgs Parameters = new OnConnectArgs();
+						Parameters.Socket = Socket;
+						Parameters.Stream = Stream;
+						OnConnect(Parameters);
+					}
+				});
 			}
 		}
 	}
