@@ -70,6 +70,19 @@ class CertificateAuthentication : TlsAuthentication {
         Logger.Write("Credentials Sent:");
         Logger.Write(CertificateText.DescribeCertificateChain(certs));
 
-        return new DefaultTlsSignerCredentials(this.context, certs, this.connection.ClientPrivateKey);
+        // From TLS 1.2 on the signature must use an algorithm that the server's request lists.
+        SignatureAndHashAlgorithm algorithm = null;
+        if (TlsUtilities.IsTlsV12(this.context))
+        {
+            foreach (SignatureAndHashAlgorithm supported in certificateRequest.SupportedSignatureAlgorithms)
+            {
+                if (supported.Signature == SignatureAlgorithm.rsa)
+                {
+                    algorithm = supported;
+                    break;
+                }
+            }
+        }
+        return new DefaultTlsSignerCredentials(this.context, certs, this.connection.ClientPrivateKey, algorithm);
     }
 }

@@ -1,4 +1,7 @@
+using System.IO;
 using System.Net;
+using System.Net.Security;
+using System.Security.Authentication;
 using ValreTix.Security;
 using Xunit;
 using static TestSupport;
@@ -20,7 +23,9 @@ public class TlsServerWindowsTests
         int port = Listen(new TlsServerWindows());
         var client = new TlsClientWindows();
         client.ValidateServerCertificate = (sender, certificate, chain, errors) => TrustedByCa(certificate);
-        Assert.Equal("hello", SendLine(Open(client, port), "hello"));
+        Stream stream = AfterStrayClients(port, () => Open(client, port));
+        Assert.Equal(SslProtocols.Tls13, ((SslStream)stream).SslProtocol);
+        Assert.Equal("hello", SendLine(stream, "hello"));
     }
 
     [Fact]

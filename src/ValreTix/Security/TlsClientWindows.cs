@@ -62,7 +62,7 @@ namespace ValreTix.Security
 				Certificates = new X509Certificate2Collection();
 			else
 				Certificates = new X509Certificate2Collection(Certificate);
-			SSL.AuthenticateAsClient(Address, Certificates, SslProtocols.Tls, CheckCRL);
+			SSL.AuthenticateAsClient(Address, Certificates, SslProtocols.None, CheckCRL);
 			return SSL;
 		}
 

@@ -58,7 +58,7 @@ namespace ValreTix.Security
         public Stream Connect(Stream OuterStream)
         {
             SslStream SslStream = new SslStream(OuterStream, false, this.CertificateValidationCallback);
-            SslStream.AuthenticateAsServer(Certificate, this.ClientAuthentication, SslProtocols.Tls, this.CheckCRL);
+            SslStream.AuthenticateAsServer(Certificate, this.ClientAuthentication, SslProtocols.None, this.CheckCRL);
             return SslStream;
         }
 
@@ -77,11 +77,23 @@ namespace ValreTix.Security
             while (true)
             {
                 Socket Socket = Listener.AcceptSocket();
-                Stream Stream = Connect(new NetworkStream(Socket));
-                OnConnectArgs Args = new OnConnectArgs();
-                Args.Socket = Socket;
-                Args.Stream = Stream;
-                RaiseOnConnect(Args);
+                ThreadPool.QueueUserWorkItem(delegate
+                {
+                    Stream Stream;
+                    try
+                    {
+                        Stream = Connect(new NetworkStream(Socket));
+                    }
+                    catch (Exception Error) when (Error is IOException || Error is AuthenticationException)
+                    {
+                        Socket.Close();
+                        return;
+                    }
+                    OnConnectArgs Args = new OnConnectArgs();
+                    Args.Socket = Socket;
+                    Args.Stream = Stream;
+                    RaiseOnConnect(Args);
+                });
             }
         }
 
