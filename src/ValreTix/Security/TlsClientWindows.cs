@@ -71,7 +71,15 @@ namespace ValreTix.Security
 			Socket Socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 			Socket.Connect(Address, Port);
 			System.IO.Stream Stream = new NetworkStream(Socket);
-			return TlsStream(Address, Stream);
+			try
+			{
+				return TlsStream(Address, Stream);
+			}
+			catch
+			{
+				Socket.Close();
+				throw;
+			}
 		}
 
 		public virtual void ModifyCredentials(ModifyCredentialArgs args)
