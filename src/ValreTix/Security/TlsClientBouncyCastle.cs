@@ -30,9 +30,6 @@ namespace ValreTix.Security
 		/// </summary>
 		public System.IO.Stream TlsStream(string Address, System.IO.Stream OuterStream)
 		{
-			int[] Ciphers = new int[TlsCipherSuite.Count];
-			for (int I = 0; I < TlsCipherSuite.Count; I++)
-				Ciphers[I] = (int)TlsCipherSuite[I];
 			ConfiguredTlsClient TlsClient = new ConfiguredTlsClient(this, Address);
 			TlsProtocolHandler TlsProtocolHandler = new TlsProtocolHandler(OuterStream, new Org.BouncyCastle.Security.SecureRandom(new CryptoApiRandomGenerator()));
 			TlsProtocolHandler.Connect(TlsClient);
