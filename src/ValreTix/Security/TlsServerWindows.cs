@@ -14,34 +14,11 @@ namespace ValreTix.Security
     public class TlsServerWindows : ITlsServerSecurity
     {
         #region Events
-        private OnConnectDelegate OnConnectEvent = null;
-        public event OnConnectDelegate OnConnect { add { AddOnConnectHandler(value); } remove { RemoveOnConnectHandler(value); } }
-
-        private void AddOnConnectHandler(OnConnectDelegate d)
-        {
-            OnConnectDelegate eh;
-            OnConnectDelegate xh;
-            do
-            {
-                eh = (OnConnectEvent);
-                xh = (OnConnectDelegate)Delegate.Combine(eh, d);
-            } while (Interlocked.CompareExchange(ref OnConnectEvent, xh, eh) != eh);
-        }
-
-        private void RemoveOnConnectHandler(OnConnectDelegate d)
-        {
-            OnConnectDelegate eh;
-            OnConnectDelegate xh;
-            do
-            {
-                eh = (OnConnectEvent);
-                xh = (OnConnectDelegate)Delegate.Remove(eh, d);
-            } while (Interlocked.CompareExchange(ref OnConnectEvent, xh, eh) != eh);
-        }
+        public event OnConnectDelegate OnConnect;
 
         private void RaiseOnConnect(OnConnectArgs e)
         {
-            OnConnectEvent?.Invoke(e);
+            OnConnect?.Invoke(e);
         }
 
         #endregion
