@@ -89,9 +89,9 @@ namespace ValreTix.Security
             ClientPrivateKey = ((AsymmetricCipherKeyPair)readerKey.ReadObject()).Private;
             // The TLS certificate message is built from a chain of just one entry, the client
             // certificate itself.
-            X509CertificateStructure[] v = new X509CertificateStructure[1];
-            v[0] = cert.CertificateStructure;
-            ClientCertificate = new Org.BouncyCastle.Crypto.Tls.Certificate(v);
+            X509CertificateStructure[] certs = new X509CertificateStructure[1];
+            certs[0] = cert.CertificateStructure;
+            ClientCertificate = new Certificate(certs);
         }
 
         /// <summary>
@@ -101,10 +101,10 @@ namespace ValreTix.Security
         public void LoadFromPfx(byte[] PfxData, string Password)
         {
             // Password must not be null, because ToCharArray is called on it.
-            var p = new Pkcs12Store(new MemoryStream(PfxData), Password.ToCharArray());
-            foreach (string alias in p.Aliases)
+            var store = new Pkcs12Store(new MemoryStream(PfxData), Password.ToCharArray());
+            foreach (string alias in store.Aliases)
             {
-                X509CertificateEntry[] chain = p.GetCertificateChain(alias);
+                X509CertificateEntry[] chain = store.GetCertificateChain(alias);
                 if (chain != null)
                 {
                     var certs = new X509CertificateStructure[chain.Count()];
@@ -113,7 +113,7 @@ namespace ValreTix.Security
                     ClientCertificate = new Certificate(certs);
                     // Assumes the same alias also carries a key entry; a null entry would throw
                     // here.
-                    ClientPrivateKey = p.GetKey(alias).Key;
+                    ClientPrivateKey = store.GetKey(alias).Key;
                     break;
                 }
             }

@@ -32,9 +32,9 @@ namespace ValreTix.Security
 			ServerThread.Start(Listener);
 		}
 
-		private void ServerMethod(Object Param1)
+		private void ServerMethod(Object listener)
 		{
-			TcpListener Listener = Param1 as TcpListener;
+			TcpListener Listener = listener as TcpListener;
 			Listener.Start();
 			while (true)
 			{

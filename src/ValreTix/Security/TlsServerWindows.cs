@@ -42,9 +42,9 @@ namespace ValreTix.Security
         public void Listen(IPAddress Address, int Port)
         {
             TcpListener Listener = new TcpListener(Address, Port);
-            Thread Source = new Thread(OnListening);
-            Source.IsBackground = true;
-            Source.Start(Listener);
+            Thread ServerThread = new Thread(OnListening);
+            ServerThread.IsBackground = true;
+            ServerThread.Start(Listener);
         }
 
         private void OnListening(object listener)
